@@ -21,7 +21,7 @@ namespace AutoScallingWorker
         /// <summary>
         /// These constants are setting names read through Utils, not the values themselves.
         /// </summary>
-        private const string ScallingConfigurationStorageConnectionString = "ScallingConfigurationStorageConnectionString";
+        internal const string ScallingConfigurationStorageConnectionString = "ScallingConfigurationStorageConnectionString";
         private const string ScallingConfigurationBlobContainer = "ScallingConfigurationBlobContainer";
         private const string ScallingConfigurationBlobFileName = "ScallingConfigurationBlobFileName";
         private const string ScallingSecondsPerLoop = "ScallingSecondsPerLoop";

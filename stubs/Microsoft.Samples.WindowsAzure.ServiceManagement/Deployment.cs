@@ -1,0 +1,34 @@
+// Stand-in for a deployment as the Azure Service Management service describes it.
+using System;
+
+namespace Microsoft.Samples.WindowsAzure.ServiceManagement
+{
+    public class Deployment
+    {
+        public string Name { get; set; }
+
+        public string Label { get; set; }
+
+        /// <summary>
+        /// The slot it runs in, as given when it was created or swapped.
+        /// </summary>
+        public string DeploymentSlot { get; set; }
+
+        /// <summary>
+        /// "Running" or "Suspended".
+        /// </summary>
+        public string Status { get; set; }
+
+        public Uri PackageUrl { get; set; }
+
+        /// <summary>
+        /// The service configuration (.cscfg) text, base64-encoded.
+        /// </summary>
+        public string Configuration { get; set; }
+
+        internal Deployment Copy()
+        {
+            return (Deployment)MemberwiseClone();
+        }
+    }
+}
