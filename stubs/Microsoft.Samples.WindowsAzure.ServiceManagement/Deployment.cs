@@ -7,10 +7,8 @@ namespace Microsoft.Samples.WindowsAzure.ServiceManagement
     {
         public string Name { get; set; }
 
-        public string Label { get; set; }
-
         /// <summary>
-        /// The slot it runs in, as given when it was created or swapped.
+        /// The slot it runs in: "Staging" or "Production".
         /// </summary>
         public string DeploymentSlot { get; set; }
 
@@ -18,8 +16,6 @@ namespace Microsoft.Samples.WindowsAzure.ServiceManagement
         /// "Running" or "Suspended".
         /// </summary>
         public string Status { get; set; }
-
-        public Uri PackageUrl { get; set; }
 
         /// <summary>
         /// The service configuration (.cscfg) text, base64-encoded.

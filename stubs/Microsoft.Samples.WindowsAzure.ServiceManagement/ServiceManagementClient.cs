@@ -31,7 +31,8 @@ namespace Microsoft.Samples.WindowsAzure.ServiceManagement
 
         /// <summary>
         /// Creates a deployment in an empty slot ("staging" or "production"); it starts Suspended,
-        /// as when not told to start.
+        /// as when not told to start. The label and package are taken as Azure takes them; the
+        /// stand-in runs no package.
         /// </summary>
         public void CreateDeployment(string subscriptionId, string serviceName, string deploymentSlot, string name, string label, Uri packageUrl, string configuration)
         {
@@ -40,7 +41,7 @@ namespace Microsoft.Samples.WindowsAzure.ServiceManagement
             lock (deployments)
             {
                 if (deployments.ContainsKey(key(subscriptionId, serviceName, slot))) throw new InvalidOperationException("The " + slot + " slot of " + serviceName + " already holds a deployment");
-                Deployment deployment = new Deployment { Name = name, Label = label, DeploymentSlot = slot, Status = Suspended, PackageUrl = packageUrl, Configuration = configuration };
+                Deployment deployment = new Deployment { Name = name, DeploymentSlot = slot, Status = Suspended, Configuration = configuration };
                 deployments[key(subscriptionId, serviceName, slot)] = deployment;
                 print(serviceName, deployment, "created", roles);
             }
