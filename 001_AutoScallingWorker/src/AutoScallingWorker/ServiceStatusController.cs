@@ -264,7 +264,7 @@ namespace AutoScallingWorker
             else if (ServiceController.doOperation(subscriptionId, cert, deploymentInfo, hostedService, new ScallingOperation(ServiceOperation.Swap)))
             {
                 deployment = getOnlineDeploymentStatus(subscriptionId, cert, deploymentInfo, hostedService);
-                return deployment.DeploymentSlot.ToLower().Equals(nextSlot.ToLower());
+                return deployment != null && deployment.DeploymentSlot.ToLower().Equals(nextSlot.ToLower());
             }
 
             return false;

@@ -29,13 +29,15 @@ namespace XMLParser
             // Reset on every call, so errors from an earlier pass never leak into this one.
             validationErros = "";
 
-            settings.Schemas.Add(AppConstants.targetNamespace, XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream(AppConstants.schemaResource)));
+            using (Stream schema = Assembly.GetExecutingAssembly().GetManifestResourceStream(AppConstants.schemaResource))
+            using (XmlReader schemaReader = XmlReader.Create(schema))
+                settings.Schemas.Add(AppConstants.targetNamespace, schemaReader);
             settings.ValidationFlags |= XmlSchemaValidationFlags.ProcessInlineSchema;
             settings.ValidationFlags |= XmlSchemaValidationFlags.ProcessSchemaLocation;
             settings.ValidationType = ValidationType.Schema;
             settings.ValidationEventHandler += new ValidationEventHandler(validationCallBack);
 
-            XmlReader reader = XmlReader.Create(new StringReader(xml), settings);
+            using XmlReader reader = XmlReader.Create(new StringReader(xml), settings);
             // Replaced before reading, so after a failed parse ParsedConfig holds a partial
             // configuration and must not be used.
             parsedConfiguration = new AutoScallingConfiguration();
@@ -47,6 +49,7 @@ namespace XMLParser
                     {
                         case XmlNodeType.DocumentType:
                         case XmlNodeType.Document:
+                        case XmlNodeType.XmlDeclaration:
                         // Any other top-level node, comments included, is rejected as a parse
                         // error.
                         case XmlNodeType.Whitespace:
@@ -69,7 +72,7 @@ namespace XMLParser
 
                 
             }
-            catch (XmlParserException)
+            catch (Exception e) when (e is XmlParserException || e is XmlException)
             {
                 validationErros += "Error Parsing" + "\n";
                 return false;
@@ -88,11 +91,16 @@ namespace XMLParser
         /// <param name="reader"></param>
         private static void parseAutoScallingConfigurationElement(XmlReader reader)
         {
-            // The root element must carry no attributes.
-            if (reader.NodeType != XmlNodeType.Element || reader.Name != AppConstants.AutoScallingConfiguration || reader.HasAttributes)
+            // The root element must carry no attributes but namespace declarations.
+            if (reader.NodeType != XmlNodeType.Element || reader.Name != AppConstants.AutoScallingConfiguration)
             {
                 throw new XmlParserException();
             }
+            while (reader.MoveToNextAttribute())
+            {
+                if (reader.NamespaceURI != "http://www.w3.org/2000/xmlns/") throw new XmlParserException();
+            }
+            reader.MoveToElement();
 
             SubscriptionInfo subscription;
             while (reader.Read())
@@ -124,6 +132,8 @@ namespace XMLParser
                             return;
                         }
                         break;
+                    case XmlNodeType.Whitespace:
+                        break;
                     default:
                         throw new XmlParserException();                        
                 }
@@ -137,14 +147,9 @@ namespace XMLParser
         /// </summary>
         static private void validationCallBack(object sender, ValidationEventArgs e)
         {
-            XmlSeverityType type = XmlSeverityType.Warning;
-            // This parses a fixed string, so the type checked is always Error, regardless of the
-            // event's actual severity.
-            if (Enum.TryParse<XmlSeverityType>("Error", out type))
-            {
-                if (type == XmlSeverityType.Error) validationErros += "Warining: ";
-                else validationErros += "Fatal Error: ";
-            }
+            XmlSeverityType type = e.Severity;
+            if (type == XmlSeverityType.Warning) validationErros += "Warning: ";
+            else validationErros += "Fatal Error: ";
 
             validationErros += e.Message + "\n";
         }

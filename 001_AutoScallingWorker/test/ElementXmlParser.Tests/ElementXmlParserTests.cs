@@ -33,6 +33,14 @@ namespace ElementXmlParser.Tests
             TimeSchedule morning = schedule.TimeSchedules[1];
             Assert.Equal(new[] { 8, 30, 3 }, new[] { morning.Hour, morning.Minutes, morning.Instances });
             Assert.False(morning.IsDefault);
+
+            // An XML declaration, a namespace declaration on the root and indentation are accepted.
+            string start = "<" + Root + "><Subscription";
+            foreach (string document in new[] { "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + Sample,
+                Sample.Replace(start, "<" + Root + " xmlns=\"\"><Subscription"), Sample.Replace(start, "<" + Root + ">\n  <Subscription") })
+            {
+                Assert.True(AutoScallingXmlParser.parseXML(document), AutoScallingXmlParser.getXmlErrors());
+            }
         }
 
         [Fact]
@@ -47,6 +55,12 @@ namespace ElementXmlParser.Tests
 
             Assert.False(AutoScallingXmlParser.parseXML(Sample.Replace("<Hour>", "<Default>true</Default><Hour>")));
             Assert.Equal("Error Parsing\n", AutoScallingXmlParser.getXmlErrors());
+
+            // Malformed XML and a schedule's Default that is no boolean fail instead of throwing.
+            Assert.False(AutoScallingXmlParser.parseXML(Sample.Replace("</Slot>", "</Slt>")));
+            Assert.EndsWith("Error Parsing\n", AutoScallingXmlParser.getXmlErrors());
+            Assert.False(AutoScallingXmlParser.parseXML(Sample.Replace("<DayOfWeek>Monday", "<Default>yes</Default><DayOfWeek>Monday")));
+            Assert.EndsWith("Error Parsing\n", AutoScallingXmlParser.getXmlErrors());
         }
     }
 }

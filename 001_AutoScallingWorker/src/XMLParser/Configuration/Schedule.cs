@@ -49,9 +49,7 @@ namespace XMLParser.Configuration
                     switch (reader.Name)
                     {
                         case AppConstants.element_default:
-                            // Boolean.Parse throws a FormatException, not XmlParserException, on
-                            // values other than true or false.
-                            isDefault = Boolean.Parse(reader.ReadString());
+                            if (!Boolean.TryParse(reader.ReadString(), out isDefault)) throw new XmlParserException();
                             break;
                         case AppConstants.element_dayOfWeek:
                             DayOfWeek day;
