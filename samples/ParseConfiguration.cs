@@ -1,6 +1,6 @@
 // Parses a scaling configuration with the worker's parser and prints what it built, or why not.
 // dotnet run samples/ParseConfiguration.cs -- samples/AutoScallingConfiguration.xml
-#:project ../002_XMLParser/src/XMLParser.csproj
+#:project ../XMLParser/src/XMLParser.csproj
 using XMLParser;
 
 if (AutoScallingXmlParser.parseXML(File.ReadAllText(args[0])))

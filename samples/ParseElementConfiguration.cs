@@ -1,6 +1,6 @@
 // Parses an element-style configuration with the older parser and prints the subscription ids.
 // dotnet run samples/ParseElementConfiguration.cs -- samples/ElementConfiguration.xml
-#:project ../001_AutoScallingWorker/src/XMLParser/XMLParser.csproj
+#:project ../AutoScallingWorker/src/XMLParser/XMLParser.csproj
 using XMLParser;
 
 if (AutoScallingXmlParser.parseXML(File.ReadAllText(args[0])))

@@ -1,7 +1,7 @@
 // Stand-in for the Azure role host: creates the worker role, calls OnStart and, when it returns
 // true, Run, which loops until the process is stopped.
 // dotnet run stubs/RoleHost.cs
-#:project ../001_AutoScallingWorker/src/AutoScallingWorker/AutoScallingWorker.csproj
+#:project ../AutoScallingWorker/src/AutoScallingWorker/AutoScallingWorker.csproj
 #:property PublishAot=false
 
 AutoScallingWorker.WorkerRole role = new AutoScallingWorker.WorkerRole();
