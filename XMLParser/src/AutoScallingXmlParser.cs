@@ -114,29 +114,29 @@ namespace XMLParser {
             }
 
             // <deployments>
-            foreach (XmlNode deploymenteNode in serviceNode.SelectNodes("deployments/deployment")) {
-                if(!service.addNewDeployment(getDeployment(deploymenteNode, storages, service.Schedules))) throw new Exception();
+            foreach (XmlNode deploymentNode in serviceNode.SelectNodes("deployments/deployment")) {
+                if(!service.addNewDeployment(getDeployment(deploymentNode, storages, service.Schedules))) throw new Exception();
             }
 
             return service;
         }
 
 
-        private static DeploymentInfo getDeployment(XmlNode deploymenteNode, List<StorageInfo> storages, List<Schedule> schedules) {
+        private static DeploymentInfo getDeployment(XmlNode deploymentNode, List<StorageInfo> storages, List<Schedule> schedules) {
 
             DeploymentInfo deployment = new DeploymentInfo();
 
             // <deployment ...>
-            deployment.Name = parseValue(deploymenteNode.Attributes["name"].Value);
-            deployment.StoragePath = parseValue(deploymenteNode.Attributes["storagerelativepath"].Value);
+            deployment.Name = parseValue(deploymentNode.Attributes["name"].Value);
+            deployment.StoragePath = parseValue(deploymentNode.Attributes["storagerelativepath"].Value);
 
-            string storageName = parseValue(deploymenteNode.Attributes["storage"].Value);
+            string storageName = parseValue(deploymentNode.Attributes["storage"].Value);
             // First() throws when no storage has this name, which aborts the parse instead of
             // leaving Storage null.
             deployment.Storage = storages.Where(stg => stg.Name.Equals(storageName)).First();
 
             // <roles>
-            XmlNodeList rolesNodeList = deploymenteNode.SelectNodes("roles/role");
+            XmlNodeList rolesNodeList = deploymentNode.SelectNodes("roles/role");
             // A deployment needs at least one role.
             if (rolesNodeList == null || rolesNodeList.Count <= 0) throw new Exception();
             foreach (XmlNode roleNode in rolesNodeList) {
@@ -144,7 +144,7 @@ namespace XMLParser {
             }
 
             // <topschedules>
-            XmlNodeList topschedulesNodeList = deploymenteNode.SelectNodes("topschedules/topschedule");
+            XmlNodeList topschedulesNodeList = deploymentNode.SelectNodes("topschedules/topschedule");
             if (topschedulesNodeList != null) {
                 foreach (XmlNode topscheduleNode in topschedulesNodeList) {
                     deployment.addNewTopTimeSchedule(getTopTimeSchedule(topscheduleNode));
@@ -169,7 +169,7 @@ namespace XMLParser {
             // -1 marks an absent instance count.
             try { timeSchedule.Instances = int.Parse(parseValue(timeScheduleNode.Attributes["instances"].Value)); } catch (Exception e) { timeSchedule.Instances = -1; }
             try { timeSchedule.IsStopDeploymentString = parseValue(timeScheduleNode.Attributes["stop"].Value); } catch (Exception e) { timeSchedule.StopDeployment = false; }
-            try { timeSchedule.IsDeleteDeploymentString = parseValue(timeScheduleNode.Attributes["delete"].Value); } catch (Exception e) { timeSchedule.DeletepDeployment = false; }
+            try { timeSchedule.IsDeleteDeploymentString = parseValue(timeScheduleNode.Attributes["delete"].Value); } catch (Exception e) { timeSchedule.DeleteDeployment = false; }
             // Absent slot leaves SlotType at its default.
             try { timeSchedule.SlotType = parseValue(timeScheduleNode.Attributes["slot"].Value); } catch (Exception e) { }
             
@@ -190,10 +190,10 @@ namespace XMLParser {
             // A role needs at least one schedule reference.
             if (!(schedulesNameList.Count > 0)) throw new Exception();
             foreach (XmlNode scheduleNameNode in schedulesNameList) {
-                string nameAux = parseValue(scheduleNameNode.Attributes["name"].Value);
+                string scheduleName = parseValue(scheduleNameNode.Attributes["name"].Value);
                 // First() throws on an unknown schedule name, so the parse fails rather than
                 // reaching the null check.
-                Schedule schedule = schedules.Where(sch => sch.Name.Equals(nameAux)).First();
+                Schedule schedule = schedules.Where(sch => sch.Name.Equals(scheduleName)).First();
                 // The same schedule cannot be referenced twice by one role.
                 if (schedule == null || role.Schedules.Contains(schedule)) throw new Exception();
                 role.Schedules.Add(schedule);

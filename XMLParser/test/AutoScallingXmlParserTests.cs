@@ -40,7 +40,7 @@ namespace XMLParser.Tests {
 
             TopTimeSchedule top = deployment.TopTimeSchedules.Single();
             Assert.True(top.StopDeployment);
-            Assert.False(top.DeletepDeployment);
+            Assert.False(top.DeleteDeployment);
             Assert.Null(top.SlotType);
             Assert.Equal(new[] { 1, 0, 5, 0, -1 }, new[] { top.InitialHour, top.InitialMinute, top.FinalHour, top.FinalMinute, top.Instances });
             Assert.Equal(DayOfWeek.Sunday, top.DaysOfWeek.Single());

@@ -10,7 +10,7 @@ namespace AutoScallingWorker
         private const int NULL_INSTANCES = -1;
         private ServiceOperation _operation;
         private int _count;
-        private string _aux;
+        private string _deploymentInfo;
 
         
 
@@ -27,17 +27,17 @@ namespace AutoScallingWorker
         /// <summary>
         /// Carries a text payload, such as encoded configuration, with no instance count.
         /// </summary>
-        public ScallingOperation(ServiceOperation operation, string aux)
+        public ScallingOperation(ServiceOperation operation, string deploymentInfo)
         {
             this._operation = operation;
-            this._aux = aux;
+            this._deploymentInfo = deploymentInfo;
             this._count = NULL_INSTANCES;
         }
 
 
         public String DeploymentInfo
         {
-            get { return _aux; }
+            get { return _deploymentInfo; }
         }
 
         public int InstanceCount

@@ -66,7 +66,7 @@ namespace AutoScallingWorker
             {
                 if (String.IsNullOrEmpty(schedule.SlotType) && ServiceStatusUtils.isIn(nextStatus.CurrentTime, schedule))
                 {
-                    nextStatus.Delete = schedule.DeletepDeployment;
+                    nextStatus.Delete = schedule.DeleteDeployment;
                     nextStatus.Stop = schedule.StopDeployment;
                     nextStatus.InstanceNumber = schedule.Instances;
                     return nextStatus;
@@ -84,31 +84,31 @@ namespace AutoScallingWorker
         /// </summary>
         private static Schedule getNextSchedule(DateTime now, List<Schedule> schedules)
         {
-            Schedule defaultTime;
+            Schedule defaultSchedule;
             try
             {
-                defaultTime = schedules.Where(
+                defaultSchedule = schedules.Where(
                     delegate(Schedule schedule) { return schedule.IsDefault && ServiceStatusUtils.isToday(now, schedule.DaysOfWeek); }
                 ).First<Schedule>(); 
                 
             }
             catch (Exception)
             {
-                defaultTime = null;
+                defaultSchedule = null;
             }
 
-            if (defaultTime == null)
+            if (defaultSchedule == null)
             {
                 try
                 {
-                    defaultTime = schedules.Where(schedule => schedule.IsDefault).First<Schedule>();
+                    defaultSchedule = schedules.Where(schedule => schedule.IsDefault).First<Schedule>();
                 } 
                 catch (Exception)
                 {
-                    defaultTime = null;
+                    defaultSchedule = null;
                 }
             }
-            Schedule newTime = null;
+            Schedule newSchedule = null;
 
 
 
@@ -118,15 +118,15 @@ namespace AutoScallingWorker
             {
                 if (ServiceStatusUtils.isToday(now, schedule.DaysOfWeek))
                 {
-                    newTime = schedule;
+                    newSchedule = schedule;
                     break;
                 }
             }
-            if (newTime == null) newTime = defaultTime;
+            if (newSchedule == null) newSchedule = defaultSchedule;
 
 
             if (schedules == null) throw new Exception();
-            return newTime;
+            return newSchedule;
         }
 
 

@@ -69,7 +69,7 @@ namespace AutoScallingWorker
             
             bool stopWorker = false;
 
-            bool parsingSucccess;
+            bool deploymentBusy;
 
             AutoScallingConfiguration config;
 
@@ -134,11 +134,10 @@ namespace AutoScallingWorker
                                         deploymentPackageCode = subscription.Id + "_" + hostedService.UrlPrefix + "_" + deploymentToWork.Name;
 
                                         
-                                        // The flag variable is reused here to mean "already busy".
                                         // A deployment whose previous worker is still running is
                                         // skipped this pass rather than queued.
-                                        lock (deploymentsBusy) { parsingSucccess = deploymentsBusy.Contains(deploymentPackageCode); }
-                                        if (!parsingSucccess)
+                                        lock (deploymentsBusy) { deploymentBusy = deploymentsBusy.Contains(deploymentPackageCode); }
+                                        if (!deploymentBusy)
                                         {
 
                                             code = "[" + deploymentToWork.Name + " > " + hostedService.UrlPrefix + " > " + subscription.Id + "]\n\n";

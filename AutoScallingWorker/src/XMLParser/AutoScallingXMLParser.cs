@@ -11,7 +11,7 @@ namespace XMLParser
     // bug https://connect.microsoft.com/VisualStudio/feedbackdetail/view/526910/xml-schema-validation-for-namespaces-with-dots-cause-throwing-the-exception-cannot-find-the-declaration-of-element
     public class AutoScallingXmlParser
     {
-        static private String validationErros;
+        static private String validationErrors;
 
         /// <summary>
         /// Parsed Configuration, Only will be valid with a success XML configuration file Parse
@@ -27,7 +27,7 @@ namespace XMLParser
         {
             XmlReaderSettings settings = new XmlReaderSettings();
             // Reset on every call, so errors from an earlier pass never leak into this one.
-            validationErros = "";
+            validationErrors = "";
 
             using (Stream schema = Assembly.GetExecutingAssembly().GetManifestResourceStream(AppConstants.schemaResource))
             using (XmlReader schemaReader = XmlReader.Create(schema))
@@ -74,13 +74,13 @@ namespace XMLParser
             }
             catch (Exception e) when (e is XmlParserException || e is XmlException)
             {
-                validationErros += "Error Parsing" + "\n";
+                validationErrors += "Error Parsing" + "\n";
                 return false;
             }
 
             // Schema validation errors and duplicate ids are collected rather than thrown, so a
             // parse that completes still fails when any were recorded.
-            if (validationErros.CompareTo("") != 0) return false;
+            if (validationErrors.CompareTo("") != 0) return false;
 
             return true;
         }
@@ -118,7 +118,7 @@ namespace XMLParser
                                 {
                                     // Duplicate ids are recorded but both entries are still added,
                                     // and the final error check makes the parse fail.
-                                    validationErros += "Error duplicate Subscription id\n" + "   " + subscriptionToTest.ToString() + "\n" + "   " + subscription.ToString() + "\n\n";
+                                    validationErrors += "Error duplicate Subscription id\n" + "   " + subscriptionToTest.ToString() + "\n" + "   " + subscription.ToString() + "\n\n";
                                 }
 
                             }
@@ -148,16 +148,16 @@ namespace XMLParser
         static private void validationCallBack(object sender, ValidationEventArgs e)
         {
             XmlSeverityType type = e.Severity;
-            if (type == XmlSeverityType.Warning) validationErros += "Warning: ";
-            else validationErros += "Fatal Error: ";
+            if (type == XmlSeverityType.Warning) validationErrors += "Warning: ";
+            else validationErrors += "Fatal Error: ";
 
-            validationErros += e.Message + "\n";
+            validationErrors += e.Message + "\n";
         }
 
 
         static public string getXmlErrors()
         {
-            return validationErros;
+            return validationErrors;
         }
 
         static public AutoScallingConfiguration ParsedConfig

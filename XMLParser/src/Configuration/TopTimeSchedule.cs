@@ -59,13 +59,13 @@ namespace XMLParser.Configuration {
             set { _stopDeployment = XmlConvert.ToBoolean(value); }
         }
 
-        public bool DeletepDeployment {
+        public bool DeleteDeployment {
             get { return _deleteDeployment; }
             set { _deleteDeployment = value; }
         }
 
         /// <summary>
-        /// Sets DeletepDeployment from xs:boolean text.
+        /// Sets DeleteDeployment from xs:boolean text.
         /// </summary>
         public string IsDeleteDeploymentString {
             set { _deleteDeployment = XmlConvert.ToBoolean(value); }
