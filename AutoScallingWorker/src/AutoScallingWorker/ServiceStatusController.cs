@@ -11,11 +11,7 @@ namespace AutoScallingWorker
 
         public static ServiceStatus getNextStatus(List<Schedule> schedules)
         {
-            ServiceStatus status;
-
-            status = getNextStatusFromXmlConfiguration(schedules);
-            
-            return status;
+            return getNextStatusFromXmlConfiguration(schedules);
         }
 
         /// <summary>

@@ -147,8 +147,7 @@ namespace XMLParser
         /// </summary>
         static private void validationCallBack(object sender, ValidationEventArgs e)
         {
-            XmlSeverityType type = e.Severity;
-            if (type == XmlSeverityType.Warning) validationErrors += "Warning: ";
+            if (e.Severity == XmlSeverityType.Warning) validationErrors += "Warning: ";
             else validationErrors += "Fatal Error: ";
 
             validationErrors += e.Message + "\n";

@@ -77,7 +77,7 @@ namespace XMLParser.Configuration
                                 {
                                     if (timeScheduleToTest.IsDefault)
                                     {
-                                        throw new XmlParserException(); ;
+                                        throw new XmlParserException();
                                     }
                                 }
                             }
